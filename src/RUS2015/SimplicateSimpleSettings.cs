@@ -1,0 +1,6 @@
+namespace BravaLor.Datasources.Simplicate.RUS2015
+{
+    public class SimplicateSimpleSettings : SimplicateSettingsBase
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace BravaLor.Datasources.Simplicate.API
+{
+    public class Debug
+    {
+    }
+}
