@@ -53,6 +53,7 @@ namespace BravaLor.Datasources.Simplicate.RUS2015
         {
 
             IEnumerable<JToken> data = this.ReadNextDataFromSimplicate(Portion);
+            this.FinishedReading = this.FinishedReadingEndpoint;
 
             return data;
         }
