@@ -98,10 +98,11 @@ namespace BravaLor.Datasources.RUS2015
         /// </summary>
         protected bool PropertyContainsPhoneNumbers(string Property, IEnumerable<object> TestData)
         {
-            IEnumerable<string> values = TestData
+            List<string> values = TestData
                 .Select(row => JObject.FromObject(row)[Property])
                 .Where(value => value != null && !String.IsNullOrWhiteSpace(value.ToString()))
-                .Select(value => value.ToString().Trim());
+                .Select(value => value.ToString().Trim())
+                .ToList();
 
             return values.Any() && values.All(value => phoneNumberPattern.IsMatch(value) && value.Count(Char.IsDigit) >= 6);
         }
