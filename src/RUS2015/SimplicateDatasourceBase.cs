@@ -101,7 +101,7 @@ namespace BravaLor.Datasources.Simplicate.RUS2015
             var request = apiRequest(BaseUrl, ApiRequest, ApiKey, ApiSecret, offset, limit);
             request.Method = "GET";
 
-            var response = (HttpWebResponse)request.GetResponse();
+            var response = request.GetResponse();
 
             using (var streamReader = new System.IO.StreamReader(response.GetResponseStream()))
             {
