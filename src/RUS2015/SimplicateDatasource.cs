@@ -103,11 +103,11 @@ namespace BravaLor.Datasources.Simplicate.RUS2015
             {
                 if (TestData == null) { return false; }
 
-                if (Property.Contains("id") || Property.Contains("code") || Property.Contains("date") || Property.Contains("datum")) { this.fireLog(DatasourceLogLevel.Debug, String.Format("Asumed property contains an id or code.")); return false; }
+                if (Property.Contains("id") || Property.Contains("code") || Property.Contains("date") || Property.Contains("datum")) { this.fireLog(DatasourceLogLevel.Debug, "Asumed property contains an id or code."); return false; }
 
-                if (Property.Contains("phone") || Property.Contains("fax") || Property.Contains("mobile") || Property.Contains("telefoon")) { this.fireLog(DatasourceLogLevel.Debug, String.Format("Asumed property contains a phonenumber.")); return true; }
+                if (Property.Contains("phone") || Property.Contains("fax") || Property.Contains("mobile") || Property.Contains("telefoon")) { this.fireLog(DatasourceLogLevel.Debug, "Asumed property contains a phonenumber."); return true; }
 
-                this.fireLog(DatasourceLogLevel.Debug, String.Format("Check if property contains a phonenumber."));
+                this.fireLog(DatasourceLogLevel.Debug, "Check if property contains a phonenumber.");
 
                 return this.PropertyContainsPhoneNumbers(Property, TestData);
             }
